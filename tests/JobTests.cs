@@ -119,7 +119,7 @@ public class JobTests
         Level level = Start("", "Adam");
         level.Do("toggle");
         Assert.StartsWith("Cam 2: Adam | feed | under Adam death head", level.Do("die Adam"));
-        Assert.StartsWith("Cam 2: Adam | feed | under Adam camera", level.Do("revive Adam"));
+        Assert.Equal("Cam 2: Adam | feed | under Adam camera at (0, 0, 0.3), near 0.01", level.Do("revive Adam"));
 
         level.Do("place");
         level.Do("place");
@@ -129,5 +129,14 @@ public class JobTests
         level.Do("toggle");
         Assert.StartsWith("Cam 4: Error :c | no signal", level.Do("store 2"));
         Assert.StartsWith("Cam 4: Item Camera 2 | feed | under camera item 2 view", level.Do("unstore 2"));
+    }
+
+    [Fact]
+    public void APlayersViewTakesTheOffsetNearPlaneAndFieldOfViewFromTheConfig()
+    {
+        Level level = Start("[PlayerLocalCameraPosition]\nCameraPlayerLocalPositionY = 0.2\n"
+            + "[PlayerLocalCamera]\nCameraPlayerClippingPlaneNear = 0.05\n[LocalCamera]\nCameraFOV = 70\n", "Adam");
+        Assert.Equal("Cam 2: Adam | feed | under Adam camera at (0, 0.2, 0.3), near 0.05", level.Do("toggle"));
+        Assert.Equal(70, level.monitorCamera.fieldOfView);
     }
 }

@@ -62,6 +62,7 @@ namespace BelviTor.Behaviours
         void Start()
         {
             cameraTransform = cameraItem.transform;
+            cameraItem.fieldOfView = DalvatoPatcher.current._CameraFOV.Value;
             itemToggle = base.gameObject.GetComponent<ItemToggle>();
 
             SetCamName(defaultTextCamName);
@@ -127,10 +128,10 @@ namespace BelviTor.Behaviours
                 }
                 else if (index <= maxPlayer)
                 {
-                    MoveCam(listPlayerSorted[index - 1].localCameraTransform, listPlayerSorted[index - 1].name, 0.2f);
-                    // Overrides the zero offset from MoveCam so the view sits just ahead of and
-                    // above the player's camera.
-                    cameraTransform.localPosition = new Vector3(0f, 0.1f, 0.15f);
+                    MoveCam(listPlayerSorted[index - 1].localCameraTransform, listPlayerSorted[index - 1].name, DalvatoPatcher.current._CameraPlayerClippingPlaneNear.Value);
+                    // Overrides the zero offset from MoveCam with the configured offset from the
+                    // player's camera.
+                    cameraTransform.localPosition = DalvatoPatcher.current._CameraPlayerLocalPosition;
                 }
                 else
                 {
@@ -290,8 +291,8 @@ namespace BelviTor.Behaviours
                         // A death head above y 1000 counts as its player being alive.
                         if (!playerAlive)
                         {
-                            MoveCam(listPlayerSorted[index-1].localCameraTransform, listPlayerSorted[index-1].name, 0.2f);
-                            cameraTransform.localPosition = new Vector3(0f, 0.1f, 0.15f);
+                            MoveCam(listPlayerSorted[index-1].localCameraTransform, listPlayerSorted[index-1].name, DalvatoPatcher.current._CameraPlayerClippingPlaneNear.Value);
+                            cameraTransform.localPosition = DalvatoPatcher.current._CameraPlayerLocalPosition;
                             
                             playerAlive = true;
                         }
