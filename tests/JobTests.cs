@@ -129,6 +129,11 @@ public class JobTests
         level.Do("toggle");
         Assert.StartsWith("Cam 4: Error :c | no signal", level.Do("store 2"));
         Assert.StartsWith("Cam 4: Item Camera 2 | feed | under camera item 2 view", level.Do("unstore 2"));
+
+        // The broken camera's turn, after a live one was watched, keeps showing no signal.
+        level.Do("toggle");
+        level.Do("toggle");
+        Assert.StartsWith("Cam 3: Error :c | no signal", level.Do("toggle"));
     }
 
     [Fact]

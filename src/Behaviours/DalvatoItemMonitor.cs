@@ -135,10 +135,10 @@ namespace BelviTor.Behaviours
                 }
                 else
                 {
-                    if (DalvatoCameraManager.current.externalCameraItems[index - 1 - maxPlayer] != null)
+                    // Taken even when destroyed, so the polling keeps showing no signal for it.
+                    activeCamera = DalvatoCameraManager.current.externalCameraItems[index - 1 - maxPlayer];
+                    if (activeCamera != null)
                     {
-                        activeCamera = DalvatoCameraManager.current.externalCameraItems[index - 1 - maxPlayer];
-
                         // Item cameras moved above y 1000 are treated as stored away and show no
                         // signal.
                         if (activeCamera.transform.localPosition.y < 1000)
