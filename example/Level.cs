@@ -18,9 +18,9 @@ public class Level
     private const float Away = 5000;
 
     public readonly DalvatoPatcher plugin;
-    public readonly List<GameObject> placed = new List<GameObject>();
+    private readonly List<GameObject> placed = new List<GameObject>();
     public Camera monitorCamera;
-    public MeshRenderer screen;
+    private MeshRenderer screen;
     public TMP_Text label;
     private ItemToggle toggle;
 

@@ -10,7 +10,7 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, HideAndDontSave = 61 }
+    public enum HideFlags { HideAndDontSave = 61 }
 
     [AttributeUsage(AttributeTargets.Field)]
     public class SerializeField : Attribute { }
@@ -194,7 +194,7 @@ namespace UnityEngine
     /// </summary>
     public static class Engine
     {
-        public const float FrameSeconds = 0.05f;
+        private const float FrameSeconds = 0.05f;
         internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         private static readonly List<(MonoBehaviour owner, IEnumerator routine, double due)> waiting =
             new List<(MonoBehaviour, IEnumerator, double)>();
