@@ -93,6 +93,13 @@ public class JobTests
         level.SpawnShipCamera();
         Engine.Run(1.5f);
         Assert.StartsWith("Cam 1: Ship Camera | feed | under cctv camera", level.Screen());
+
+        // A toggle during the start-up wait is taken once the monitor has loaded.
+        level = Load("", "Zoe");
+        level.SpawnShipCamera();
+        level.SpawnMonitor();
+        Assert.StartsWith("Cam 1: Error :c", level.Do("toggle"));
+        Assert.StartsWith("Cam 2: Zoe | feed | under Zoe camera", level.Do("wait 3"));
     }
 
     [Fact]

@@ -112,8 +112,9 @@ namespace BelviTor.Behaviours
 
         void Update()
         {
-            // Each change of the toggle, on or off, advances the view by one.
-            if (itemToggle.toggleState != prevToggleState)
+            // Each change of the toggle, on or off, advances the view by one, once the load logic
+            // has built the player list.
+            if (listPlayerSorted != null && itemToggle.toggleState != prevToggleState)
             {
                 moveCameraSucces = false;
 
