@@ -47,15 +47,15 @@ namespace BelviTor.Behaviours
             public PlayerAvatar playerAvatar;
             public Transform localDeathHeadTransform = null;
 
-            public CCTVPlayer(string value1, Transform value2, PlayerAvatar value3)
+            public CCTVPlayer(string name, Transform localCameraTransform, PlayerAvatar playerAvatar)
             {
-                name = value1;
-                localCameraTransform = value2;
-                playerAvatar = value3;
+                this.name = name;
+                this.localCameraTransform = localCameraTransform;
+                this.playerAvatar = playerAvatar;
             }
-            public void SetDeadHead(Transform value1)
+            public void SetDeadHead(Transform localDeathHeadTransform)
             {
-                localDeathHeadTransform = value1;
+                this.localDeathHeadTransform = localDeathHeadTransform;
             }
         }
 
@@ -75,21 +75,21 @@ namespace BelviTor.Behaviours
         /// </summary>
         private void SortPlayerAvatars()
         {
-            List<string> list = new List<string>();
+            List<string> playerNames = new List<string>();
             listPlayerSorted = new List<CCTVPlayer>();
 
             foreach (PlayerAvatar playerAvatar in GameDirector.instance.PlayerList)
             {
-                list.Add(SemiFunc.PlayerGetName(playerAvatar));
+                playerNames.Add(SemiFunc.PlayerGetName(playerAvatar));
             }
 
-            list.Sort();
+            playerNames.Sort();
 
-            foreach (string name in list)
+            foreach (string name in playerNames)
             {
                 // Scans the player list against every sorted name, so two players sharing a name
                 // are each added twice.
-                for (int i = 0; i < list.Count; i++)
+                for (int i = 0; i < playerNames.Count; i++)
                 {
                     if (name == SemiFunc.PlayerGetName(GameDirector.instance.PlayerList[i]))
                     {
@@ -173,30 +173,29 @@ namespace BelviTor.Behaviours
             return index;
         }
         /// <summary>
-        /// Parents the monitor camera to the target and resets its local pose; value2 is the near
-        /// clip distance.
+        /// Parents the monitor camera to the target and resets its local pose.
         /// </summary>
-        private void MoveCam(Transform transform, string value, float value2)
+        private void MoveCam(Transform target, string camName, float nearClipPlane)
         {
-            cameraTransform.SetParent(transform);
+            cameraTransform.SetParent(target);
             cameraTransform.localPosition = Vector3.zero;
             cameraTransform.localRotation = Quaternion.identity;
-            cameraItem.nearClipPlane = value2;
+            cameraItem.nearClipPlane = nearClipPlane;
 
-            SetCamName(value);
+            SetCamName(camName);
 
             moveCameraSucces = true;
         }
-        private void SetCamName(string value)
+        private void SetCamName(string camName)
         {
             // An empty name shows the default error text, so NoSignal still labels the cam number.
-            if (value == "")
+            if (camName == "")
             {
                 // Shown numbers are one-based: index 0 appears as "Cam 1".
                 textCamName.text = "Cam " + (index + 1) + ": " + defaultTextCamName;
             }
             else
-                textCamName.text = "Cam " + (index + 1) + ": " + value;
+                textCamName.text = "Cam " + (index + 1) + ": " + camName;
         }
 
         private void NoSignal()
